@@ -1,0 +1,10 @@
+namespace WeldeRia.MK.Ocr.Proxy.MK.Model
+{
+    public enum FindMethod
+    {
+        ByKey,
+        ByPattern,
+        ByLocation,
+        ByText
+    }
+}
