@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 
@@ -14,5 +15,19 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
              CallingConvention = CallingConvention.Winapi,
              EntryPoint = "GetEnabledXStateFeatures")]
         public static extern long GetEnabledXStateFeatures();
+
+        private const uint WM_CLOSE = 0x0010;
+
+        [DllImport("user32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        /// <summary>
+        /// Asks the window to close, as its close button would.
+        /// </summary>
+        public static void CloseWindow(IntPtr hWnd)
+        {
+            PostMessage(hWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Generic.Model
         public Document(string text) : this()
         {
             // Выделить строки
-            var stringList = text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            var stringList = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var row in stringList)
             {
                 if (!row.Contains("="))

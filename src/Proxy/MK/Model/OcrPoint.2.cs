@@ -5,16 +5,8 @@ using System.Linq;
 
 namespace WeldeRia.MK.Ocr.Proxy.MK.Model
 {
-    public class OcrPoint : IHasCoordinates
-    {//--------------------------------------------------
-        public int X { get; set; }
-        public int Y { get; set; }
-        //--------------------------------------------------
-
-        public OcrPoint() { }
-
-        public OcrPoint(int x, int y) { this.X = x; this.Y = y; }
-
+    public partial class OcrPoint : IHasCoordinates
+    {
         //--------------------------------------------------
         public OcrRectangle Location
         {

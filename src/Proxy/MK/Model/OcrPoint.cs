@@ -5,7 +5,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK.Model
     /// A point in page pixels.
     /// </summary>
     [DebuggerDisplay("X:{X},Y:{Y}")]
-    public class OcrPoint
+    public partial class OcrPoint
     {
         public OcrPoint()
         {

@@ -11,6 +11,7 @@ using WeldeRia.MK.Ocr.Proxy.Generic;
 using WeldeRia.MK.Ocr.Proxy.skanujfakture.pl.Model;
 using WeldeRia.MK.Ocr.Proxy.Generic.Model;
 using Company = WeldeRia.MK.Ocr.Proxy.skanujfakture.pl.Model.Company;
+using Document = WeldeRia.MK.Ocr.Proxy.skanujfakture.pl.Model.Document;
 
 namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
 {
@@ -45,8 +46,8 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
 
 		public bool Diagnostics
 		{
-			get;
-			set;
+			get { return this.Options.Diagnostics; }
+			set { this.Options.Diagnostics = value; }
 		}
 
 		private string Authorization

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Web;
-using WeldeRia.MK.Ocr.Generic.Formatters;
+using WeldeRia.MK.Ocr.Proxy.Generic.Formatters;
 
-namespace WeldeRia.MK.Ocr.Generic.Model
+namespace WeldeRia.MK.Ocr.Proxy.Generic.Model
 {
     [DebuggerStepThrough]
     public class PageQuery : IUrlFormattable

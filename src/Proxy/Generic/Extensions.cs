@@ -7,12 +7,13 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using WeldeRia.MK.Ocr.Generic.Formatters;
-using WeldeRia.MK.Ocr.Generic.Model;
+using WeldeRia.MK.Ocr.Proxy.Generic.Formatters;
+using WeldeRia.MK.Ocr.Proxy.Generic.Model;
 
-namespace WeldeRia.MK.Ocr.Generic
+namespace WeldeRia.MK.Ocr.Proxy.Generic
 {
     public static class Extensions
     {
@@ -153,6 +154,29 @@ namespace WeldeRia.MK.Ocr.Generic
                 filter.Field = filter.Field.MapToApiProperty<T>();
             }
             return properties.Where(o => o.Field != null).ToList();
+        }
+
+        /// <summary>
+        /// A case-insensitive Regex.Replace: pattern is a regular expression.
+        /// </summary>
+        public static string ReplaceIgnoreCase(this string text, string pattern, string replacement)
+        {
+            return Regex.Replace(text, pattern, replacement, RegexOptions.IgnoreCase);
+        }
+
+        public static bool ContainsIgnoreCase(this string text, string value)
+        {
+            return text.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        public static bool IsAtLeastOneDigit(this string text)
+        {
+            return text.Any(char.IsDigit);
+        }
+
+        public static bool IsDigitsOnly(this string text)
+        {
+            return text.Length > 0 && text.All(char.IsDigit);
         }
 
         public static void WithContent(this HttpWebRequest request, string content)

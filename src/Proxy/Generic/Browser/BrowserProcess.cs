@@ -5,8 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Windows.Automation;
 using Microsoft.Win32;
+using WeldeRia.MK.Ocr.Proxy.MK;
 
-namespace WeldeRia.MK.Ocr.Generic.Browser
+namespace WeldeRia.MK.Ocr.Proxy.Generic.Browser
 {
     public class BrowserProcess : IDisposable
     {

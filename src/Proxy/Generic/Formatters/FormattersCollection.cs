@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace WeldeRia.MK.Ocr.Generic.Formatters
+namespace WeldeRia.MK.Ocr.Proxy.Generic.Formatters
 {
     [Serializable]
     public class FormattersCollection : System.Collections.Generic.Dictionary<System.Type, System.Func<IFormatter>>

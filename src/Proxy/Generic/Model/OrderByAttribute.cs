@@ -1,6 +1,6 @@
 using System;
 
-namespace WeldeRia.MK.Ocr.Generic.Model
+namespace WeldeRia.MK.Ocr.Proxy.Generic.Model
 {
     /// <summary>
     /// When mapping a property to an API name, this name wins over XmlElement and DataMember names.
