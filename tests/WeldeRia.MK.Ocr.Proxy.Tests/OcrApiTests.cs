@@ -21,7 +21,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Tests
             Directory.Delete(this.folder, true);
         }
 
-        private static string Data(string name)
+        internal static string Data(string name)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name);
         }

@@ -29,7 +29,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
         {
             get
             {
-                return "https://api.scanye.pl";
+                return System.Configuration.ConfigurationManager.AppSettings["ScanyeApi.Url"] ?? "https://api.scanye.pl";
             }
         }
 
@@ -40,7 +40,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
         {
             get
             {
-                return "https://app.scanye.pl";
+                return System.Configuration.ConfigurationManager.AppSettings["ScanyeApi.Web"] ?? "https://app.scanye.pl";
             }
         }
 

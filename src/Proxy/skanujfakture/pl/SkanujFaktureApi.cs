@@ -32,7 +32,7 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
 		{
 			get
 			{
-                return "https://skanujfakture.pl:8443/SFApi/";
+                return System.Configuration.ConfigurationManager.AppSettings["SkanujFaktureApi.Url"] ?? "https://skanujfakture.pl:8443/SFApi/";
 			}
 		}
 

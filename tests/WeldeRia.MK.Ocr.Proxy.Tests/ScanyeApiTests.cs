@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using StandIn.Services;
+using WeldeRia.MK.Ocr.Proxy.Generic;
+using WeldeRia.MK.Ocr.Proxy.Scanye;
+using Xunit;
+
+namespace WeldeRia.MK.Ocr.Proxy.Tests
+{
+    public class ScanyeApiTests : IDisposable
+    {
+        private readonly ScanyeService service = new ScanyeService("http://127.0.0.1:18091/", "biuro", "tajne");
+        private readonly ScanyeApi api = new ScanyeApi();
+
+        public ScanyeApiTests()
+        {
+            this.service.Start();
+        }
+
+        public void Dispose()
+        {
+            this.service.Dispose();
+        }
+
+        [Fact]
+        public void LogsInWithAccountPasswordOnly()
+        {
+            Assert.False(this.api.Login("biuro", "inne"));
+            Assert.True(this.api.Login("biuro", "tajne"));
+            Assert.Throws<ArgumentNullException>(() => this.api.Login("", "tajne"));
+        }
+
+        [Fact]
+        public void RefusesUploadWithoutSubscription()
+        {
+            this.api.Login("biuro", "tajne");
+
+            Assert.Throws<PaymentRequiredException>(() => this.api.Recognize(OcrApiTests.Data("scanye-invoice.json"), "951-000-12-33", null));
+        }
+
+        [Fact]
+        public void RecognizesInvoice()
+        {
+            this.service.Subscribe();
+            this.api.Login("biuro", "tajne");
+
+            var entry = Assert.Single(this.api.Recognize(OcrApiTests.Data("scanye-invoice.json"), "951-000-12-33", null));
+
+            Assert.Equal("FS/15/2023", entry["NUMER_DOK"]);
+            Assert.Equal("2023-06-01", entry["DATA"]);
+            Assert.Equal("2023-06-02", entry["DATA_OTRZ"]);
+            Assert.Equal("2023-05-31", entry["DATA_ZDAR"]);
+            Assert.Equal("5260001246", entry["NIP"]);
+            Assert.Equal("EUR", entry["WALUTA"]);
+            Assert.Equal(100.00m, entry["NETTO22"]);
+            Assert.Equal(23.00m, entry["VAT22"]);
+            Assert.Equal(50.00m, entry["NETTO7"]);
+            Assert.Equal(4.00m, entry["VAT7"]);
+            Assert.Equal(30.00m, entry["NETTOZWOL"]);
+            Assert.Equal(20.00m, entry["NETTO_NP"]);
+            Assert.Equal("1", entry["SPRZEDAZ"]);
+            Assert.Equal("FP", entry["OZN_VAT"]);
+            Assert.Equal("1", entry["GTU_12"]);
+            Assert.Equal("0", entry["GTU_01"]);
+            Assert.Equal("1", entry["TP"]);
+        }
+
+        [Fact]
+        public void ReportsFileThatIsNoInvoice()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "no invoice");
+            this.service.Subscribe();
+            this.api.Login("biuro", "tajne");
+            try
+            {
+                Assert.Throws<OcrException>(() => this.api.Recognize(file, "951-000-12-33", null));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
