@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 
 namespace StandIn.Services
 {
@@ -44,61 +43,60 @@ namespace StandIn.Services
 
         private static bool IsInvoice(string json)
         {
-            return ReadObject(json)?.Keys.Any(invoiceMembers.Contains) == true;
+            return ReadObject(json)?.Properties().Any(o => invoiceMembers.Contains(o.Name)) == true;
         }
 
-        protected override void Answer(HttpListenerRequest request, HttpListenerResponse response)
+        protected override (int Status, string Json) Answer(Request request)
         {
-            var path = request.Url.AbsolutePath.TrimEnd('/');
+            var path = request.Path.TrimEnd('/');
             var id = path.Split('/').Last();
 
-            if (request.HttpMethod == "POST" && path == "/auth/log-in")
+            if (request.Method == "POST" && path == "/auth/log-in")
             {
-                var credentials = ReadObject(ReadText(request));
-                if (credentials != null && Equals(credentials["login"], this.login) && Equals(credentials["password"], this.password))
+                var credentials = ReadObject(request.Text);
+                if (credentials != null && (string)credentials["login"] == this.login && (string)credentials["password"] == this.password)
                 {
-                    Reply(response, 200, Json.Serialize(new { apiKey = this.apiKey }));
+                    return (200, Json(new { apiKey = this.apiKey }));
                 }
                 else
                 {
-                    Reply(response, 401, Json.Serialize(new { message = "Unauthorized" }));
+                    return (401, Json(new { message = "Unauthorized" }));
                 }
             }
-            else if (request.HttpMethod == "GET" && path == "" && request.QueryString["integration"] != null)
+            else if (request.Method == "GET" && path == "" && request.Query["integration"] != null)
             {
                 // The web app: opening it for an integration hands over the account's invoices.
-                var integration = request.QueryString["integration"].Split(':')[0];
+                var integration = request.Query["integration"].Split(':')[0];
                 var known = this.integrations.ContainsKey(integration);
                 if (known)
                 {
                     this.integrations[integration] = true;
                 }
 
-                Reply(response, known ? 200 : 404, Json.Serialize(new { integration, status = known ? "COMPLETED" : "UNKNOWN" }));
+                return (known ? 200 : 404, Json(new { integration, status = known ? "COMPLETED" : "UNKNOWN" }));
             }
             else if (request.Headers["Authorization"] != "Scanye " + this.apiKey)
             {
-                Reply(response, 401, Json.Serialize(new { message = "Unauthorized" }));
+                return (401, Json(new { message = "Unauthorized" }));
             }
-            else if (request.HttpMethod == "POST" && path == "/invoices")
+            else if (request.Method == "POST" && path == "/invoices")
             {
                 if (!this.subscribed)
                 {
-                    Reply(response, 402, Json.Serialize(new { message = "Payment Required" }));
-                    return;
+                    return (402, Json(new { message = "Payment Required" }));
                 }
 
                 var upload = Guid.NewGuid().ToString("N");
-                this.uploads[upload] = new KeyValuePair<string, int>(ReadFile(request), 0);
-                Reply(response, 200, Json.Serialize(new { ids = new[] { upload } }));
+                this.uploads[upload] = new KeyValuePair<string, int>(request.ReadFile(), 0);
+                return (200, Json(new { ids = new[] { upload } }));
             }
-            else if (request.HttpMethod == "GET" && path.StartsWith("/invoices/") && this.uploads.ContainsKey(id))
+            else if (request.Method == "GET" && path.StartsWith("/invoices/") && this.uploads.ContainsKey(id))
             {
                 var upload = this.uploads[id];
                 this.uploads[id] = new KeyValuePair<string, int>(upload.Key, upload.Value + 1);
                 if (upload.Value == 0)
                 {
-                    Reply(response, 200, Json.Serialize(new { id, status = "RUNNING" }));
+                    return (200, Json(new { id, status = "RUNNING" }));
                 }
                 else if (IsInvoice(upload.Key))
                 {
@@ -107,28 +105,28 @@ namespace StandIn.Services
                         this.invoices.Add(upload.Key);
                     }
 
-                    Reply(response, 200, "{\"id\":" + Json.Serialize(id) + ",\"status\":\"SUCCESS\",\"data\":" + upload.Key + "}");
+                    return (200, "{\"id\":" + Json(id) + ",\"status\":\"SUCCESS\",\"data\":" + upload.Key + "}");
                 }
                 else
                 {
-                    Reply(response, 200, Json.Serialize(new { id, status = "ERROR" }));
+                    return (200, Json(new { id, status = "ERROR" }));
                 }
             }
-            else if (request.HttpMethod == "POST" && path == "/integrations")
+            else if (request.Method == "POST" && path == "/integrations")
             {
                 var integration = Guid.NewGuid().ToString("N");
                 this.integrations[integration] = false;
-                Reply(response, 200, Json.Serialize(new { id = integration, status = "ACTIVE" }));
+                return (200, Json(new { id = integration, status = "ACTIVE" }));
             }
-            else if (request.HttpMethod == "GET" && path.StartsWith("/integrations/") && this.integrations.ContainsKey(id))
+            else if (request.Method == "GET" && path.StartsWith("/integrations/") && this.integrations.ContainsKey(id))
             {
-                Reply(response, 200, this.integrations[id]
-                    ? Json.Serialize(new { id, status = "COMPLETED", data = "[" + string.Join(",", this.invoices) + "]" })
-                    : Json.Serialize(new { id, status = "ACTIVE" }));
+                return (200, this.integrations[id]
+                    ? Json(new { id, status = "COMPLETED", data = "[" + string.Join(",", this.invoices) + "]" })
+                    : Json(new { id, status = "ACTIVE" }));
             }
             else
             {
-                Reply(response, 404, Json.Serialize(new { message = "Not Found" }));
+                return (404, Json(new { message = "Not Found" }));
             }
         }
     }

@@ -4,8 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text;
+using Newtonsoft.Json.Linq;
 
 namespace StandIn.Services
 {
@@ -35,51 +35,50 @@ namespace StandIn.Services
 
         private static string Error(int status, string message, string detailMessage)
         {
-            return Json.Serialize(new { message, detailMessage, status });
+            return Json(new { message, detailMessage, status });
         }
 
-        protected override void Answer(HttpListenerRequest request, HttpListenerResponse response)
+        protected override (int Status, string Json) Answer(Request request)
         {
             // The client joins "SFApi/" and "/users/...", so paths come with a doubled slash.
-            var path = request.Url.AbsolutePath;
+            var path = request.Path;
             var parts = path.StartsWith("/SFApi/") ? path.Substring(7).Trim('/').Split('/') : new string[0];
             int company;
 
             if (request.Headers["Authorization"] != this.authorization)
             {
-                Reply(response, 401, Error(401, "Unauthorized", "Nieprawidłowy login lub hasło"));
+                return (401, Error(401, "Unauthorized", "Nieprawidłowy login lub hasło"));
             }
-            else if (request.HttpMethod == "GET" && string.Join("/", parts) == "users/currentUser/companies")
+            else if (request.Method == "GET" && string.Join("/", parts) == "users/currentUser/companies")
             {
-                Reply(response, 200, Json.Serialize(this.nips.Select((nip, i) => new { company = new { id = i + 1, contractor = new { nip } }, isGuest = false })));
+                return (200, Json(this.nips.Select((nip, i) => new { company = new { id = i + 1, contractor = new { nip } }, isGuest = false })));
             }
             else if (parts.Length != 3 || parts[0] != "companies" || parts[2] != "documents" || !int.TryParse(parts[1], out company) || company < 1 || company > this.nips.Length)
             {
-                Reply(response, 404, Error(404, "Not Found", "Nie znaleziono: " + path));
+                return (404, Error(404, "Not Found", "Nie znaleziono: " + path));
             }
-            else if (request.HttpMethod == "POST")
+            else if (request.Method == "POST")
             {
                 if (!this.paymentPlan)
                 {
-                    Reply(response, 402, Error(402, "Payment Required", "Nie masz w tej chwili aktywnego planu płatności!"));
-                    return;
+                    return (402, Error(402, "Payment Required", "Nie masz w tej chwili aktywnego planu płatności!"));
                 }
 
-                this.documents.Add(new KeyValuePair<string, int>(ReadFile(request), 0));
-                Reply(response, 200, Json.Serialize(new { documents = 1, uploadedDocuments = 1, documentIdList = new[] { this.documents.Count } }));
+                this.documents.Add(new KeyValuePair<string, int>(request.ReadFile(), 0));
+                return (200, Json(new { documents = 1, uploadedDocuments = 1, documentIdList = new[] { this.documents.Count } }));
             }
-            else if (int.TryParse(request.QueryString["checkDocumentIds"], out var id) && id >= 1 && id <= this.documents.Count)
+            else if (int.TryParse(request.Query["checkDocumentIds"], out var id) && id >= 1 && id <= this.documents.Count)
             {
                 var upload = this.documents[id - 1];
                 this.documents[id - 1] = new KeyValuePair<string, int>(upload.Key, upload.Value + 1);
-                var document = ReadObject(upload.Key) ?? new Dictionary<string, object>();
+                var document = ReadObject(upload.Key) ?? new JObject();
                 document["id"] = id.ToString();
-                document["documentStatus"] = new { name = upload.Value == 0 ? "przetwarzany" : "zeskanowany" };
-                Reply(response, 200, Json.Serialize(new[] { document }));
+                document["documentStatus"] = JObject.FromObject(new { name = upload.Value == 0 ? "przetwarzany" : "zeskanowany" });
+                return (200, Json(new[] { document }));
             }
             else
             {
-                Reply(response, 200, "[]");
+                return (200, "[]");
             }
         }
     }

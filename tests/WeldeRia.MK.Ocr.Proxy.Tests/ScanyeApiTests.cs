@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using StandIn.Services;
 using WeldeRia.MK.Ocr.Proxy.Generic;
 using WeldeRia.MK.Ocr.Proxy.Scanye;
@@ -63,6 +64,41 @@ namespace WeldeRia.MK.Ocr.Proxy.Tests
             Assert.Equal("1", entry["GTU_12"]);
             Assert.Equal("0", entry["GTU_01"]);
             Assert.Equal("1", entry["TP"]);
+        }
+
+        [Fact]
+        public void IntegrationReturnsInvoicesChosenInWebApp()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "scanye-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            var invoice = File.ReadAllText(OcrApiTests.Data("scanye-invoice.json"));
+            File.WriteAllText(Path.Combine(folder, "1.json"), invoice);
+            File.WriteAllText(Path.Combine(folder, "2.json"), invoice.Replace("FS/15/2023", "FS/16/2023"));
+            StandIn.Browser.Browser.Register();
+            using (var holding = new ScanyeService("http://127.0.0.1:18093/", "biuro", "tajne", folder))
+            {
+                holding.Start();
+                var api = new Holding();
+                api.Login("biuro", "tajne");
+
+#pragma warning disable 612
+                var entries = api.Integration();
+#pragma warning restore 612
+
+                Assert.Equal(new[] { "FS/15/2023", "FS/16/2023" }, entries.Select(o => o["NUMER_DOK"]));
+            }
+
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// The client pointed at the stand-in that holds two invoices.
+        /// </summary>
+        private class Holding : ScanyeApi
+        {
+            public override string Url => "http://127.0.0.1:18093";
+
+            protected override string Web => "http://127.0.0.1:18093";
         }
 
         [Fact]
