@@ -17,8 +17,7 @@ namespace IronOcr
 
         public OcrResult Read(OcrInput input)
         {
-            var folder = Command.NewFolder();
-            try
+            return Command.InFolder(folder =>
             {
                 var images = new List<string>();
                 for (var i = 0; i < input.Documents.Count; i++)
@@ -49,11 +48,7 @@ namespace IronOcr
                 }
 
                 return new OcrResult { Text = text.ToString(), Pages = pages };
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         /// <summary>

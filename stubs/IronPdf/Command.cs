@@ -50,13 +50,20 @@ namespace IronPdf
         }
 
         /// <summary>
-        /// A new empty folder for one operation's files; the caller deletes it.
+        /// Runs an operation in a new empty folder for its files, and removes the folder after.
         /// </summary>
-        internal static string NewFolder()
+        internal static T InFolder<T>(Func<string, T> operation)
         {
             var folder = Path.Combine(Path.GetTempPath(), "ironstub-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            return folder;
+            try
+            {
+                return operation(folder);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         internal static string Quote(string path)

@@ -13,17 +13,12 @@ namespace IronPdf
     {
         public static PdfDocument ImageToPdf(string imageFileName, ImageBehavior behavior, bool option)
         {
-            var folder = Command.NewFolder();
-            try
+            return Command.InFolder(folder =>
             {
                 var pdf = Path.Combine(folder, "image.pdf");
                 Command.Run("img2pdf", $"{Command.Quote(imageFileName)} -o {Command.Quote(pdf)}");
                 return PdfDocument.FromFile(pdf);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
+            });
         }
     }
 }

@@ -70,17 +70,12 @@ namespace IronPdf
         /// </summary>
         private T WithFile<T>(System.Func<string, string, T> action)
         {
-            var folder = Command.NewFolder();
-            try
+            return Command.InFolder(folder =>
             {
                 var file = Path.Combine(folder, "document.pdf");
                 File.WriteAllBytes(file, this.BinaryData);
                 return action(folder, file);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
+            });
         }
     }
 }
