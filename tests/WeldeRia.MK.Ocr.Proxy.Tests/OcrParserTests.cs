@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using WeldeRia.MK.Ocr.Proxy.MK;
+using WeldeRia.MK.Ocr.Proxy.MK.Model;
 using Xunit;
 
 namespace WeldeRia.MK.Ocr.Proxy.Tests
@@ -41,6 +43,25 @@ namespace WeldeRia.MK.Ocr.Proxy.Tests
             Assert.Equal(netto, entry[netto == 100.00m ? "NETTO22" : "NETTO07"]);
             Assert.Equal(vat, entry[netto == 100.00m ? "VAT22" : "VAT07"]);
             Assert.Equal(brutto, entry["BRUTTO"]);
+        }
+
+        [Fact]
+        public void KeepsOtherRatesWhenOneRowDoesNotAddUp()
+        {
+            var entry = Parse(Layout.Lines("Faktura VAT nr FV/5/2023", "NIP: 951-000-12-33", "23% 100,00 20,00 130,00", "8% 50,00 4,00 54,00"));
+
+            Assert.Null(entry["NETTO22"]);
+            Assert.Equal(50.00m, entry["NETTO07"]);
+            Assert.Equal(54.00m, entry["BRUTTO"]);
+        }
+
+        [Fact]
+        public void BooksFuelInTheEightPercentPeriodAtEightPercent()
+        {
+            var entry = Parse(Layout.Lines("NIP: 774-000-14-54", "NIP: 951-000-12-33", "Data wystawienia: 2022-06-15", "Paliwo 108,00"));
+
+            Assert.Equal(100.00m, entry["NETTO07"]);
+            Assert.Equal(8.00m, entry["VAT07"]);
         }
 
         [Fact]
@@ -91,6 +112,14 @@ namespace WeldeRia.MK.Ocr.Proxy.Tests
         }
 
         [Fact]
+        public void TellsSaleFromPurchaseInStackedLayout()
+        {
+            var entry = Parse(Layout.Lines("Nabywca:", "Beta Sp. z o.o.", "Nr VAT: 526-000-12-46", "Sprzedawca:", "Alfa Sp. z o.o.", "NIP: 951-000-12-33"));
+
+            Assert.Equal(1, entry["SPRZEDAZ"]);
+        }
+
+        [Fact]
         public void ReadsCustomerBlockBelowItsCaption()
         {
             var entry = Parse(Layout.Page(
@@ -121,6 +150,19 @@ namespace WeldeRia.MK.Ocr.Proxy.Tests
             Assert.Equal(123.00m, byNip["WARTOSC_Z"]);
             Assert.Equal("ZALANDO", byText["NAZWA_SKR"]);
             Assert.Equal(0, byText["SPRZEDAZ"]);
+        }
+
+        [Fact]
+        public void ResolvesAmountsFromWordsAndEmptyLists()
+        {
+            var entry = new Generic.Model.LedgerEntry();
+            var resolver = new FindingResolver(entry);
+
+            Assert.False(resolver.Resolve("BRUTTO", new List<Finding>()));
+            Assert.True(resolver.Resolve("WARTOSC_Z", 50m));
+            Assert.True(resolver.Resolve("BRUTTO", new List<Finding> { new Finding("100,00", FindMethod.ByKey) }));
+            Assert.False(resolver.Resolve("WARTOSC_Z", 250m));
+            Assert.Equal(50m, entry["WARTOSC_Z"]);
         }
     }
 }

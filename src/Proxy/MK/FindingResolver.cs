@@ -34,7 +34,9 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             {
                 case "WARTOSC_Z":
                     {
-                        var brutto = (decimal)ledgerEntry["BRUTTO"];
+                        // BRUTTO is a decimal once the parser has set it, or the word a finding
+                        // list stored; missing counts as 0.
+                        var brutto = ledgerEntry["BRUTTO"] as decimal? ?? OcrParser.ParseDecimal(ledgerEntry["BRUTTO"] as string);
                         if (brutto != 0)
                         {
                             // Rejects a value above twice a nonzero BRUTTO. For example, with
@@ -194,7 +196,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                     break;
                             }
                         }
-                        else
+                        else if (findings.Any())
                         {
                             // No net/VAT pair was found, so the best single amount is stored as
                             // NETTO_NP. When TYP_FAKT is "6" it is stored even if zero, rounded to

@@ -948,8 +948,8 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                     // When net + VAT differs from gross by more than a grosz, gross is taken as
                     // correct and net is re-derived from it. For example, 123.00 / 1.23 = 100.00
                     // and VAT = 23.00. The existing VAT or net figure is kept if one of them
-                    // matches the derived values. If neither matches, the rate is dropped, and the
-                    // break leaves the whole rate loop, so lower rates are not tried.
+                    // matches the derived values. If neither matches, the rate is dropped and the
+                    // next rate is tried.
                     if (Math.Abs(netto + vat - brutto) > 0.01m)
                     {
                         var netto1 = Math.Round(brutto / (1.0m + r), 2);
@@ -968,7 +968,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             netto = 0;
                             vat = 0;
                             brutto = 0;
-                            break;
+                            continue;
                         }
                     }
 
@@ -1247,12 +1247,13 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                 else if (OcrParser.IsWellKnown(ledgerEntry["NIP"], c => c.OnlyVatInvoice))
                                 {
                                     // A well-known fuel seller dated after 1 Feb 2022 and up to 31
-                                    // Dec 2022 is booked with the 8% candidates. Here
-                                    // nettoCandidate already holds the 23% split, because it was
-                                    // overwritten above. A missing or unparsable DATA counts as
-                                    // now.
+                                    // Dec 2022 is booked with the 8% split, taken again because the
+                                    // candidates hold the 23% one by now. A missing or unparsable
+                                    // DATA counts as now.
                                     if (IsWellKnown(ledgerEntry["NIP"], c => c.Petrol) && (ParseDate(ledgerEntry["DATA"] as string) ?? DateTime.Now) > new DateTime(2022, 2, 1) && (ParseDate(ledgerEntry["DATA"] as string) ?? DateTime.Now) <= new DateTime(2022, 12, 31))
                                     {
+                                        nettoCandidate = Math.Round(totalNetto / 1.08m, 2);
+                                        vatCandidate = totalNetto - nettoCandidate;
                                         findingResolver.Resolve($"NETTO07", nettoCandidate);
                                         findingResolver.Resolve($"VAT07", vatCandidate);
                                     }
@@ -1633,13 +1634,13 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             {
                                 if (companyNip.IsSameNip(formNips[i].Word))
                                 {
-                                    findingResolver.Resolve("SPRZEDAZ", 0);
+                                    findingResolver.Resolve("SPRZEDAZ", 1);
                                     return;
                                 }
 
                                 if (companyNip.IsSameNip(formNips[j].Word))
                                 {
-                                    findingResolver.Resolve("SPRZEDAZ", 1);
+                                    findingResolver.Resolve("SPRZEDAZ", 0);
                                     return;
                                 }
                             }
