@@ -94,6 +94,20 @@ namespace WeldeRia.MK.Ocr.Proxy.Tests
         }
 
         [Fact]
+        public void SavesEveryPageWhenNumbersRepeat()
+        {
+            var file = Path.Combine(this.folder, "same.pdf");
+            File.WriteAllText(file, File.ReadAllText(Data("two-pages.pdf")).Replace("FV/2/2023", "FV/1/2023"));
+            var api = new OcrApi { DataFolder = Path.Combine(this.folder, "data") };
+            api.Options.PageHandling = PageHandling.OneDocumentPerPage;
+
+            var entries = api.Recognize(file, "951-000-12-33", null);
+
+            Assert.Equal(2, Directory.GetFiles(api.DataFolder).Length);
+            Assert.NotEqual(entries[0]["FILENAME"], entries[1]["FILENAME"]);
+        }
+
+        [Fact]
         public void KeepsPdfWholeWithOneDocument()
         {
             var api = new OcrApi { DataFolder = Path.Combine(this.folder, "data") };

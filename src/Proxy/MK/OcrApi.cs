@@ -129,6 +129,13 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                         .Replace("Ż", "Z")
                         ;
 
+                    // A name an earlier result of this file already took gets this result's
+                    // number, so results with the same document number keep their own files.
+                    if (ledgerEntries.Any(o => o["FILENAME"] as string == dataFileName))
+                    {
+                        dataFileName = dataFileName.Insert(dataFileName.Length - ".pdf".Length, "-" + ledgerEntries.Count);
+                    }
+
                     ledgerEntry["FILENAME"] = dataFileName;
 
                     string path = null;
