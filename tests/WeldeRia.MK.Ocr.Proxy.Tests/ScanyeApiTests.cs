@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using StandIn.Services;
 using WeldeRia.MK.Ocr.Proxy.Generic;
 using WeldeRia.MK.Ocr.Proxy.Scanye;
@@ -44,8 +46,12 @@ namespace WeldeRia.MK.Ocr.Proxy.Tests
         {
             this.service.Subscribe();
             this.api.Login("biuro", "tajne");
+            // The accounting program runs under the Polish culture, whose decimal separator is a comma.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pl-PL");
 
             var entry = Assert.Single(this.api.Recognize(OcrApiTests.Data("scanye-invoice.json"), "951-000-12-33", null));
+            Thread.CurrentThread.CurrentCulture = culture;
 
             Assert.Equal("FS/15/2023", entry["NUMER_DOK"]);
             Assert.Equal("2023-06-01", entry["DATA"]);

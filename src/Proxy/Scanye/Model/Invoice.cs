@@ -1,6 +1,7 @@
 using WeldeRia.MK.Ocr.Proxy.Generic;
 using WeldeRia.MK.Ocr.Proxy.Generic.Model;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 
@@ -62,14 +63,14 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye.Model
 
         private Decimal Net(Decimal rate)
         {
-            // A missing rate row or value counts as 0.00. Convert.ToDecimal uses the current
-            // culture, so "123.45" depends on the decimal separator.
-            return Convert.ToDecimal(GetAmountPerRate(rate)?.Net?.Value ?? "0.00");
+            // A missing rate row or value counts as 0.00. Amounts come with a dot, so they are
+            // read in the invariant culture.
+            return Convert.ToDecimal(GetAmountPerRate(rate)?.Net?.Value ?? "0.00", CultureInfo.InvariantCulture);
         }
 
         private Decimal Vat(Decimal rate)
         {
-            return Convert.ToDecimal(GetAmountPerRate(rate)?.Vat?.Value ?? "0.00");
+            return Convert.ToDecimal(GetAmountPerRate(rate)?.Vat?.Value ?? "0.00", CultureInfo.InvariantCulture);
         }
 
         private AmountsPerRate GetAmountPerRate(Decimal rate)
@@ -87,7 +88,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye.Model
                 .AmountsPerRate?
                 .FirstOrDefault(o => o?.Rate?.Value == "zw");
 
-                return Convert.ToDecimal(czwolnione?.Net?.Value ?? "0.00");
+                return Convert.ToDecimal(czwolnione?.Net?.Value ?? "0.00", CultureInfo.InvariantCulture);
             }
         }
 
@@ -100,7 +101,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye.Model
                 .Where(o => o?.Rate?.Value == "np")
                 .FirstOrDefault();
 
-                return Convert.ToDecimal(wylacznieOdprowadzanePrzezNabywce?.Net?.Value ?? "0.00");
+                return Convert.ToDecimal(wylacznieOdprowadzanePrzezNabywce?.Net?.Value ?? "0.00", CultureInfo.InvariantCulture);
             }
         }
 
