@@ -87,6 +87,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Generic
                 MessageBox.Show("Wystąpił problem w trakcie odczytu danych. Raport zostanie zapisany w katalogu C:\\MK\\Raporty", "Niepowodzenie", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 try
                 {
+                    System.IO.Directory.CreateDirectory(@"C:\MK\Raporty");
                     System.IO.File.WriteAllText(string.Format(@"C:\MK\Raporty\Ocr-Error-{0}.json", DateTime.Now.Ticks), response_string);
                 }
                 catch
@@ -185,9 +186,10 @@ namespace WeldeRia.MK.Ocr.Proxy.Generic
             // ContentLength counts UTF-8 bytes, not characters, and must be set before the request
             // stream is opened.
             request.ContentLength = byteArray.Length;
-            var requestStream = request.GetRequestStream();
-            requestStream.Write(byteArray, 0, byteArray.Length);
-            requestStream.Close();
+            using (var requestStream = request.GetRequestStream())
+            {
+                requestStream.Write(byteArray, 0, byteArray.Length);
+            }
         }
     }
 }

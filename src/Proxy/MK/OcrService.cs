@@ -107,7 +107,9 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                     // The image is halved in both directions, for example
                                     // 2480x3508 becomes 1240x1754; integer division drops an odd
                                     // pixel.
-                                    image = ResizeImage(image, image.Width / 2, image.Height / 2);
+                                    var resized = ResizeImage(image, image.Width / 2, image.Height / 2);
+                                    image.Dispose();
+                                    image = resized;
                                     inputDocuments.Add(new InputDocument
                                     {
                                         IsImage = true,
@@ -116,6 +118,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                         SaveAfterRecognition = false,
                                         PdfDocument = pdf
                                     });
+                                    image.Dispose();
                                 }
                                 else
                                 {

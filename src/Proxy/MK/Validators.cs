@@ -16,8 +16,8 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             // calc control number
             var crc = CalculateCrc(nip, weights);
             var rest = crc % 11;
-            // A remainder of 10 is compared as 0 here.
-            if (rest == 10) rest = 0;
+            // A remainder of 10 matches no check digit.
+            if (rest == 10) return false;
             var crcExpected = int.Parse(nip[nip.Length - 1].ToString());
 
             return rest == crcExpected;

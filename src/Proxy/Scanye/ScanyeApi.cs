@@ -284,7 +284,10 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
                             {
                                 // A new maximized, topmost Form is passed as the owner so that the
                                 // dialog appears above other windows.
-                                formular.ShowDialog(new Form() { WindowState = FormWindowState.Maximized, TopMost = true, TopLevel = true });
+                                using (var owner = new Form() { WindowState = FormWindowState.Maximized, TopMost = true, TopLevel = true })
+                                {
+                                    formular.ShowDialog(owner);
+                                }
                             }
 
                             mutex.ReleaseMutex();

@@ -149,6 +149,11 @@ namespace WeldeRia.MK.Ocr.skanujfakture.pl
                 {
                     try
                     {
+                        if (ex.Response == null)
+                        {
+                            throw new OcrException(ex.Message, ex);
+                        }
+
                         var exError = ex.Response.ReadObject<Error>();
 
                         if (exError.DetailMessage == "Nie masz w tej chwili aktywnego planu płatności!")

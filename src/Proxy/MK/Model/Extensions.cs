@@ -69,8 +69,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK.Model
 
         /// <summary>
         /// Turns month names into "/MM/", e.g. "5 maja 2021" becomes "5/05/2021". Month names must
-        /// have a space on both sides, except the December full forms, which need only the leading
-        /// space.
+        /// have a space on both sides.
         /// </summary>
         private static string ParseDate(this string dateCandidate)
         {
@@ -91,7 +90,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK.Model
                 .ReplaceIgnoreCase(" wrzesień ", "/09/").ReplaceIgnoreCase(" września ", "/09/").ReplaceIgnoreCase(" wrz ", "/09/").ReplaceIgnoreCase(" september ", "/09/")
                 .ReplaceIgnoreCase(" październik ", "/10/").ReplaceIgnoreCase(" października ", "/10/").ReplaceIgnoreCase(" paź ", "/10/").ReplaceIgnoreCase(" october ", "/10/")
                 .ReplaceIgnoreCase(" listopad ", "/11/").ReplaceIgnoreCase(" listopada ", "/11/").ReplaceIgnoreCase(" lis ", "/11/").ReplaceIgnoreCase(" november ", "/11/")
-                .ReplaceIgnoreCase(" grudzień", "/12/").ReplaceIgnoreCase(" grudnia", "/12/").ReplaceIgnoreCase(" gru ", "/12/").ReplaceIgnoreCase(" december ", "/12/")
+                .ReplaceIgnoreCase(" grudzień ", "/12/").ReplaceIgnoreCase(" grudnia ", "/12/").ReplaceIgnoreCase(" gru ", "/12/").ReplaceIgnoreCase(" december ", "/12/")
                 .ReplaceIgnoreCase(" -", "-").ReplaceIgnoreCase("- ", "-")
                 .ReplaceIgnoreCase(" .", ".").ReplaceIgnoreCase(". ", ".")
                 ;

@@ -172,9 +172,10 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
 						// The whole body is buffered in memory before writing, so the file's full
 						// size is held in a byte array.
 						var requestBody = await content.ReadAsByteArrayAsync();
-						Stream requestStream = request.GetRequestStream();
-						requestStream.Write(requestBody, 0, requestBody.Length);
-						requestStream.Close();
+						using (Stream requestStream = request.GetRequestStream())
+						{
+							requestStream.Write(requestBody, 0, requestBody.Length);
+						}
 
 						WebResponse webResponse = request.GetResponse();
 						return webResponse.ReadObject<T>();
@@ -184,8 +185,12 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
 				{
 					try
 					{
-						// If the failure carries no response (for example a connection error),
-						// wex.Response is null and reading it throws instead of the OcrException.
+						// A failure with no response (for example a connection error) keeps its own
+						// message.
+						if (wex.Response == null)
+						{
+							throw new OcrException(wex.Message, wex);
+						}
 						var error = wex.Response.ReadObject<Error>();
 						// This exact service message is mapped to its own exception type so
 						// callers can tell a missing payment plan from other errors; any change in
