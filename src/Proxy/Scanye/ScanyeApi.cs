@@ -377,9 +377,10 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
                             // to the request stream.
                             var bytes = await content.ReadAsByteArrayAsync();
 
-                            var requestStream = request.GetRequestStream();
-                            requestStream.Write(bytes, 0, bytes.Length);
-                            requestStream.Close();
+                            using (var requestStream = request.GetRequestStream())
+                            {
+                                requestStream.Write(bytes, 0, bytes.Length);
+                            }
                         }
                     }
 

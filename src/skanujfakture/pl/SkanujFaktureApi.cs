@@ -138,9 +138,10 @@ namespace WeldeRia.MK.Ocr.skanujfakture.pl
 
                         var data = await content.ReadAsByteArrayAsync();
 
-                        var requestStream = request.GetRequestStream();
-                        requestStream.Write(data, 0, data.Length);
-                        requestStream.Close();
+                        using (var requestStream = request.GetRequestStream())
+                        {
+                            requestStream.Write(data, 0, data.Length);
+                        }
 
                         return request.GetResponse().ReadObject<T>();
                     }
