@@ -1,10 +1,11 @@
 // Stand-in for IronOcr's OcrInput (commercial, not served by any registry here): the images and
-// PDFs to read, kept as bytes until IronTesseract.Read.
+// PDFs to read, kept as bytes until IronTesseract.Read and dropped when it is disposed.
+using System;
 using System.Collections.Generic;
 
 namespace IronOcr
 {
-    public class OcrInput
+    public class OcrInput : IDisposable
     {
         internal List<KeyValuePair<byte[], bool>> Documents { get; } = new List<KeyValuePair<byte[], bool>>();
 
@@ -16,6 +17,11 @@ namespace IronOcr
         public void AddPdf(byte[] pdf)
         {
             this.Documents.Add(new KeyValuePair<byte[], bool>(pdf, true));
+        }
+
+        public void Dispose()
+        {
+            this.Documents.Clear();
         }
     }
 }

@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace IronPdf
 {
-    public class PdfDocument
+    public class PdfDocument : System.IDisposable
     {
         /// <summary>
         /// Opens the PDF at path; an IOException when the file is no readable PDF. The passwords
@@ -58,6 +58,14 @@ namespace IronPdf
                     .Select(o => (Image)new Bitmap(new MemoryStream(File.ReadAllBytes(o))))
                     .ToList();
             });
+        }
+
+        /// <summary>
+        /// The document is held as managed bytes and each tool runs in a folder of its own, so
+        /// there is nothing more to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         internal static PdfDocument FromFile(string path)

@@ -143,6 +143,10 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                             PdfDocument = pdfCopy
                                         });
                                     }
+
+                                    // The pages are documents of their own, so the whole one is
+                                    // released once they are copied.
+                                    pdf.Dispose();
                                 }
                                 else
                                 {
@@ -175,7 +179,10 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
                 foreach (var inputDocument in inputDocuments)
                 {
-                    var ocrInput = new OcrInput();
+                    // The input and its PDF document are released when this document is done,
+                    // also when its read fails or is retried.
+                    using var pdfDocument = inputDocument.PdfDocument;
+                    using var ocrInput = new OcrInput();
                     if (inputDocument.IsImage)
                     {
                         ocrInput.AddImage(inputDocument.ImageDate);
