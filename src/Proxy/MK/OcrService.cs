@@ -54,11 +54,11 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                 var inputDocuments = new List<InputDocument>();
                 // The extension is lower-cased so the switch matches ".PDF" and ".pdf" alike; a
                 // file without an extension falls into the PDF branch.
-                string Extension = Path.GetExtension(fileName);
-                if (!String.IsNullOrEmpty(Extension))
-                    Extension = Extension.ToLower();
+                string extension = Path.GetExtension(fileName);
+                if (!String.IsNullOrEmpty(extension))
+                    extension = extension.ToLower();
 
-                switch (Extension)
+                switch (extension)
                 {
                     case ".png":
                     case ".gif":
@@ -78,7 +78,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                         {
                             IsImage = true,
                             BinaryData = imagePdf.BinaryData,
-                            ImageDate = File.ReadAllBytes(fileName),
+                            ImageData = File.ReadAllBytes(fileName),
                             SaveAfterRecognition = false,
                             PdfDocument = imagePdf
                         });
@@ -114,7 +114,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                     {
                                         IsImage = true,
                                         BinaryData = pdf.BinaryData,
-                                        ImageDate = image.AsBytes(),
+                                        ImageData = image.AsBytes(),
                                         SaveAfterRecognition = false,
                                         PdfDocument = pdf
                                     });
@@ -160,7 +160,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                 }
                             }
                         }
-                        catch (IOException ex)
+                        catch (IOException)
                         {
                             // If the PDF cannot be opened, the raw bytes are still passed to OCR;
                             // PdfDocument stays null, so PdfText will later be empty.
@@ -185,7 +185,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                     using var ocrInput = new OcrInput();
                     if (inputDocument.IsImage)
                     {
-                        ocrInput.AddImage(inputDocument.ImageDate);
+                        ocrInput.AddImage(inputDocument.ImageData);
                     }
                     else
                     {
@@ -197,12 +197,12 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                     {
                         results = this.ironTesseract.Read(ocrInput);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // A failed read of a PDF is retried once with Compress set. Because the
                         // flag is now true, this case cannot match a second time, and the retry
                         // calls Recognize from the start.
-                        switch (Extension)
+                        switch (extension)
                         {
                             case ".pdf" when !options.Compress:
                                 options.Compress = true;
@@ -218,7 +218,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
                 return ocrResults.ToArray();
             }
-            catch (ExternalPdfSplitRequiredException ex)
+            catch (ExternalPdfSplitRequiredException)
             {
                 throw;
             }
@@ -229,7 +229,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
         }
 
         /// <summary>
-        /// One unit to recognise. When IsImage is true, ImageDate holds the bytes given to OCR;
+        /// One unit to recognise. When IsImage is true, ImageData holds the bytes given to OCR;
         /// otherwise BinaryData does.
         /// </summary>
         class InputDocument
@@ -238,7 +238,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
             public byte[] BinaryData { get; set; }
 
-            public byte[] ImageDate { get; set; }
+            public byte[] ImageData { get; set; }
 
             public bool SaveAfterRecognition { get; set; }
 
