@@ -1551,7 +1551,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                         // When the buyer and seller boxes sit side by side, the NIP on the buyer's
                         // side is the buyer's. Matching the own NIP there means a purchase, and
                         // matching it on the seller's side means a sale.
-                        if (buyer.Location.IsOnLeftSide(formPage) && formNips[i].Location.IsOnLeftSide(formPage) && seller.Location.IsOnRigthSide(formPage) && formNips[j].Location.IsOnRigthSide(formPage))
+                        if (buyer.Location.IsOnLeftSide(formPage) && formNips[i].Location.IsOnLeftSide(formPage) && seller.Location.IsOnRightSide(formPage) && formNips[j].Location.IsOnRightSide(formPage))
                         {
                             if (companyNip.IsSameNip(formNips[i].Word))
                             {
@@ -1566,7 +1566,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             }
                         }
 
-                        if (buyer.Location.IsOnLeftSide(formPage) && formNips[j].Location.IsOnLeftSide(formPage) && seller.Location.IsOnRigthSide(formPage) && formNips[i].Location.IsOnRigthSide(formPage))
+                        if (buyer.Location.IsOnLeftSide(formPage) && formNips[j].Location.IsOnLeftSide(formPage) && seller.Location.IsOnRightSide(formPage) && formNips[i].Location.IsOnRightSide(formPage))
                         {
                             if (companyNip.IsSameNip(formNips[j].Word))
                             {
@@ -1581,7 +1581,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             }
                         }
 
-                        if (buyer.Location.IsOnRigthSide(formPage) && formNips[i].Location.IsOnRigthSide(formPage) && seller.Location.IsOnLeftSide(formPage) && formNips[j].Location.IsOnLeftSide(formPage))
+                        if (buyer.Location.IsOnRightSide(formPage) && formNips[i].Location.IsOnRightSide(formPage) && seller.Location.IsOnLeftSide(formPage) && formNips[j].Location.IsOnLeftSide(formPage))
                         {
                             if (companyNip.IsSameNip(formNips[i].Word))
                             {
@@ -1596,7 +1596,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             }
                         }
 
-                        if (buyer.Location.IsOnRigthSide(formPage) && formNips[j].Location.IsOnRigthSide(formPage) && seller.Location.IsOnLeftSide(formPage) && formNips[i].Location.IsOnLeftSide(formPage))
+                        if (buyer.Location.IsOnRightSide(formPage) && formNips[j].Location.IsOnRightSide(formPage) && seller.Location.IsOnLeftSide(formPage) && formNips[i].Location.IsOnLeftSide(formPage))
                         {
                             if (companyNip.IsSameNip(formNips[j].Word))
                             {

@@ -122,7 +122,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK.Model
             return this.X < ocrPage.Location.Width / 2 && this.X + this.Width < ocrPage.Location.Width / 2;
         }
 
-        internal bool IsOnRigthSide(OcrPage ocrPage)
+        internal bool IsOnRightSide(OcrPage ocrPage)
         {
             return this.X > ocrPage.Location.Width / 2 && this.X + this.Width > ocrPage.Location.Width / 2;
         }
