@@ -596,7 +596,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             // This holds every amount in the text with how often it occurs, with zero values
             // dropped. The later fallbacks reuse it, and they rely on the first entry being the
             // most frequent one.
-            var x = ocrResult.FindValuesFrequency(currencyValueQualifiers)
+            var amountFrequencies = ocrResult.FindValuesFrequency(currencyValueQualifiers)
                 .Select(o => new Frequency<decimal> {Key = ParseDecimal(o.Key), Count = o.Count})
                 .Where(o => o.Key != 0).ToList();
 
@@ -652,8 +652,8 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             findingResolver.Resolve("NUMER_DOK", numbers);
 
             var datesWithValueQualifier = ocrResult.FindDates(dateValueQualifiers);
-            var datesByEventDateValueQualifiers = ocrResult.FindDateByKey(dateQualifiers, dateValueQualifiers);
-            var datesByDateValueQualifiers = ocrResult.FindDateByKey(eventDateQualifiers, dateValueQualifiers);
+            var datesByDateQualifiers = ocrResult.FindDateByKey(dateQualifiers, dateValueQualifiers);
+            var datesByEventDateQualifiers = ocrResult.FindDateByKey(eventDateQualifiers, dateValueQualifiers);
 
             // A date candidate equal to the resolved document number is penalised by 25, because
             // some invoice numbers are dates.
@@ -664,14 +664,14 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                     findDate.Score -= 25;
                 }
             }
-            foreach (var findDate in datesByEventDateValueQualifiers)
+            foreach (var findDate in datesByDateQualifiers)
             {
                 if (findDate.Word == ledgerEntry["NUMER_DOK"] as string)
                 {
                     findDate.Score -= 25;
                 }
             }
-            foreach (var findDate in datesByDateValueQualifiers)
+            foreach (var findDate in datesByEventDateQualifiers)
             {
                 if (findDate.Word == ledgerEntry["NUMER_DOK"] as string)
                 {
@@ -710,8 +710,8 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
             // The issue date prefers issue-date captions and the event date prefers sale-date
             // captions. Each falls back to the other caption list, then to any date in the text.
-            findingResolver.Resolve("DATA", datesByEventDateValueQualifiers, datesByDateValueQualifiers, datesWithValueQualifier);
-            findingResolver.Resolve("DATA_ZDAR", datesByDateValueQualifiers, datesByEventDateValueQualifiers, datesWithValueQualifier);
+            findingResolver.Resolve("DATA", datesByDateQualifiers, datesByEventDateQualifiers, datesWithValueQualifier);
+            findingResolver.Resolve("DATA_ZDAR", datesByEventDateQualifiers, datesByDateQualifiers, datesWithValueQualifier);
             findingResolver.Resolve("TERMIN_P", paidDates);
 
             // A company is recognised by its text only when neither its NIP nor its BDO matched.
@@ -893,7 +893,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             break;
                         // Two groups are treated as net and gross with no VAT, which is what the
                         // "zw"/"np" patterns with only two captures produce.
-                        case 2 when groups.Count == 2:
+                        case 2:
                             netto = OcrParser.ParseDecimal(groups[0]);
                             vat = 0m;
                             brutto = ParseDecimal(groups[1]);
@@ -905,20 +905,19 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
                             // For a count that is a multiple of three, each earlier triple
                             // replaces the last one only when all three amounts are strictly
-                            // larger. The index i*3-1+k reduces to i*3+(k-1), so it reads triple
-                            // i.
+                            // larger.
                             if (groups.Count % 3 == 0)
                             {
                                 for (var i = 0; i < (groups.Count / 3 - 1); i++)
                                 {
-                                    var netto2 = OcrParser.ParseDecimal(groups[i * 3 - 1 + 1]);
-                                    var vat2 = OcrParser.ParseDecimal(groups[i * 3 - 1 + 2]);
-                                    var brutto2 = ParseDecimal(groups[i * 3 - 1 + 3]);
-                                    if (netto2 > netto && vat2 > vat && brutto2 > brutto)
+                                    var tripleNetto = OcrParser.ParseDecimal(groups[i * 3]);
+                                    var tripleVat = OcrParser.ParseDecimal(groups[i * 3 + 1]);
+                                    var tripleBrutto = ParseDecimal(groups[i * 3 + 2]);
+                                    if (tripleNetto > netto && tripleVat > vat && tripleBrutto > brutto)
                                     {
-                                        netto = netto2;
-                                        vat = vat2;
-                                        brutto = brutto2;
+                                        netto = tripleNetto;
+                                        vat = tripleVat;
+                                        brutto = tripleBrutto;
                                     }
                                 }
                             }
@@ -931,18 +930,18 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                     // swapped when VAT reads 100 and gross reads 0.
                     if (netto + brutto == vat)
                     {
-                        var a = brutto;
+                        var previousBrutto = brutto;
                         brutto = vat;
-                        vat = a;
+                        vat = previousBrutto;
                     }
 
                     // Zero-rate, exempt ("zw") and not-subject ("np") amounts use a multiplier of
                     // 1, because rates -2 and -1 are clamped to 0. For example, 23 gives 0.23 and
                     // -2 gives 0.
-                    var r = Math.Round(rate / 100m, 2);
-                    if (r < 0)
+                    var vatRate = Math.Round(rate / 100m, 2);
+                    if (vatRate < 0)
                     {
-                        r = 0m;
+                        vatRate = 0m;
                     }
 
                     // When net + VAT differs from gross by more than a grosz, gross is taken as
@@ -952,16 +951,16 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                     // next rate is tried.
                     if (Math.Abs(netto + vat - brutto) > 0.01m)
                     {
-                        var netto1 = Math.Round(brutto / (1.0m + r), 2);
-                        var vat1 = brutto - netto1;
+                        var derivedNetto = Math.Round(brutto / (1.0m + vatRate), 2);
+                        var derivedVat = brutto - derivedNetto;
 
-                        if (vat1 == vat)
+                        if (derivedVat == vat)
                         {
-                            netto = netto1;
+                            netto = derivedNetto;
                         }
-                        else if (netto1 == netto)
+                        else if (derivedNetto == netto)
                         {
-                            vat = vat1;
+                            vat = derivedVat;
                         }
                         else
                         {
@@ -1083,15 +1082,15 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
                     foreach (var rate in new List<int> {23, 8, 7, 5, -2, -1, 0})
                     {
-                        var rr = Math.Round(rate / 100m, 2);
-                        if (rr < 0)
+                        var vatRate = Math.Round(rate / 100m, 2);
+                        if (vatRate < 0)
                         {
-                            rr = 0m;
+                            vatRate = 0m;
                         }
 
 
-                        var cc = Math.Round(netto * (1 + rr), 2);
-                        if (Math.Abs(cc - brutto) <= 0.01m)
+                        var expectedBrutto = Math.Round(netto * (1 + vatRate), 2);
+                        if (Math.Abs(expectedBrutto - brutto) <= 0.01m)
                         {
                             switch (rate)
                             {
@@ -1139,7 +1138,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                 if (totals.Any())
                 {
                     totals = totals
-                        .Union(x
+                        .Union(amountFrequencies
                             .Select(o => o.Key)
                             .Where(o => !totals.Any(p => ParseDecimal(p.Word) == o))
                             .Select(o => new Finding(o.ToString(), FindMethod.ByPattern, -75))).ToList();
@@ -1155,9 +1154,9 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             // 123.00 gives 100.00 and 23.00.
             if (totalNetto == 0m)
             {
-                if (x.Any())
+                if (amountFrequencies.Any())
                 {
-                    var candidates = x
+                    var candidates = amountFrequencies
                         .Where(o => o.Key < 1000)
                         .Select(o => o.Key);
 
@@ -1168,7 +1167,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                         var nettoCandidate = Math.Round(max / 1.23m, 2);
                         var vatCandidate = max - nettoCandidate;
 
-                        if (x.Any(o => o.Key == nettoCandidate) || x.Any(o => o.Key == vatCandidate))
+                        if (amountFrequencies.Any(o => o.Key == nettoCandidate) || amountFrequencies.Any(o => o.Key == vatCandidate))
                         {
                             findingResolver.Resolve($"NETTO22", nettoCandidate);
                             findingResolver.Resolve($"VAT22", vatCandidate);
@@ -1181,19 +1180,19 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
             if (totalNetto == 0m)
             {
-                if (x.Any())
+                if (amountFrequencies.Any())
                 {
                     var totalCount = 0;
-                    foreach (var c in x)
+                    foreach (var frequency in amountFrequencies)
                     {
-                        totalCount += c.Count;
+                        totalCount += frequency.Count;
                     }
 
                     // Last fallback: the first amount in the frequency list is used only if it
                     // accounts for more than a quarter of all amount occurrences.
-                    if (x.First().Count > totalCount * 0.25m)
+                    if (amountFrequencies.First().Count > totalCount * 0.25m)
                     {
-                        totalNetto = x.First().Key;
+                        totalNetto = amountFrequencies.First().Key;
 
                         // Transaction type 7 and purchases under reverse charge treat the amount
                         // as net and add 23% VAT on top. For example, 100.00 becomes 100.00 +
@@ -1225,7 +1224,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             var nettoCandidate = Math.Round(totalNetto / 1.08m, 2);
                             var vatCandidate = totalNetto - nettoCandidate;
 
-                            if (x.Any(o => o.Key == nettoCandidate))
+                            if (amountFrequencies.Any(o => o.Key == nettoCandidate))
                             {
                                 findingResolver.Resolve($"NETTO07", nettoCandidate);
                                 findingResolver.Resolve($"VAT07", vatCandidate);
@@ -1234,12 +1233,12 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             {
                                 nettoCandidate = Math.Round(totalNetto / 1.23m, 2);
                                 vatCandidate = totalNetto - nettoCandidate;
-                                if (x.Any(o => o.Key == nettoCandidate))
+                                if (amountFrequencies.Any(o => o.Key == nettoCandidate))
                                 {
                                     findingResolver.Resolve($"NETTO22", nettoCandidate);
                                     findingResolver.Resolve($"VAT22", vatCandidate);
                                 }
-                                else if (x.Any(o => o.Key == vatCandidate))
+                                else if (amountFrequencies.Any(o => o.Key == vatCandidate))
                                 {
                                     findingResolver.Resolve($"NETTO22", totalNetto - vatCandidate);
                                     findingResolver.Resolve($"VAT22", vatCandidate);
@@ -1313,37 +1312,37 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             // only one copy is kept.
             if (candidates.Count() % 2 == 0)
             {
-                var two = true;
+                var readTwice = true;
                 for (var i = 0; i < candidates.Count / 2; i++)
                 {
                     if (candidates[i].Word != candidates[i + candidates.Count / 2].Word)
                     {
-                        two = false;
+                        readTwice = false;
                     }
                 }
 
-                if (two)
+                if (readTwice)
                 {
                     candidates = candidates.Take(candidates.Count / 2).ToList();
                 }
             }
 
-            var t = OcrToText(candidates);
-            var polish = false;
+            var text = OcrToText(candidates);
+            var foreign = false;
 
             var countriesRepository = new CountriesRepository();
             var countries = countriesRepository.GetCountries();
             foreach (var country in countries)
             {
-                if (t.EndsWith(country))
+                if (text.EndsWith(country))
                 {
-                    t = t.Substring(0, t.Length - (country.Length));
+                    text = text.Substring(0, text.Length - (country.Length));
                     findingResolver.Resolve("KRAJ", country);
-                    // The flag is set for every country except "Polska", so "polish" here selects
-                    // the templates for foreign addresses with a free-form postal code.
+                    // Every country except "Polska" selects the templates for foreign addresses,
+                    // with a free-form postal code.
                     if (country != "Polska")
                     {
-                        polish = true;
+                        foreign = true;
                     }
 
                     break;
@@ -1358,7 +1357,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                 new Regex(@"^(?<name>.*)\n(?<address>.*)(?<postal>\b\d\d-\d\d\d\b)(?<city>.*)", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled),
             };
 
-            if (polish)
+            if (foreign)
             {
                 templates = new []
                 {
@@ -1369,10 +1368,10 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
             foreach (var template in templates)
             {
-                var match = template.Match(t.ToString());
+                var match = template.Match(text);
                 if (match.Success)
                 {
-                    foreach (dynamic group in match.Groups.OfType<Group>())
+                    foreach (Group group in match.Groups.OfType<Group>())
                     {
                         string type = @group.Name;
                         string value = @group.Value;
@@ -1509,26 +1508,26 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                 var distinct = nip.Select(o => o.Word).Distinct().ToList();
                 if (distinct.Count() == 2)
                 {
-                    var zero = distinct[0];
-                    var one = distinct[1];
-                    var a = ocrResult.FindRectangle(new[] {zero}).List;
-                    var b = ocrResult.FindRectangle(new[] {one}).List;
-                    if (a.Any() && b.Any())
+                    var firstNip = distinct[0];
+                    var secondNip = distinct[1];
+                    var firstBoxes = ocrResult.FindRectangle(new[] {firstNip}).List;
+                    var secondBoxes = ocrResult.FindRectangle(new[] {secondNip}).List;
+                    if (firstBoxes.Any() && secondBoxes.Any())
                     {
-                        var ay = a.Max(o => o.Y);
-                        var by = b.Max(o => o.Y);
+                        var firstY = firstBoxes.Max(o => o.Y);
+                        var secondY = secondBoxes.Max(o => o.Y);
                         // With exactly two distinct NIPs, the one more than 100 units higher is
                         // taken as the seller's. Within 100 units nothing is decided.
-                        if (ay < by - 100)
+                        if (firstY < secondY - 100)
                         {
-                            sellerTopNip = zero;
-                            buyerTopNip = one;
+                            sellerTopNip = firstNip;
+                            buyerTopNip = secondNip;
                         }
 
-                        if (ay > by + 100)
+                        if (firstY > secondY + 100)
                         {
-                            sellerTopNip = one;
-                            buyerTopNip = zero;
+                            sellerTopNip = secondNip;
+                            buyerTopNip = firstNip;
                         }
                     }
                 }
