@@ -95,8 +95,8 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                         {
                             findings = findings.Where(o =>
                             {
-                                var finding = OcrParser.ParseDecimal(o.Word);
-                                return finding == 0 || finding < brutto * 2;
+                                var amount = OcrParser.ParseDecimal(o.Word);
+                                return amount == 0 || amount < brutto * 2;
                             }).ToList();
                         }
                     }
@@ -104,9 +104,9 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
 
                 case "BRUTTO":
                     {
-                        decimal? tax = default(decimal?);
-                        decimal? net = default(decimal?);
-                        decimal? vat = default(decimal?);
+                        decimal? tax = null;
+                        decimal? net = null;
+                        decimal? vat = null;
 
                         // Caps the pairing at five matches, so the loop always ends.
                         var round = 5;
@@ -117,7 +117,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             // Looks for a pair where one word times (1 + rate) equals another
                             // within 0.01. For example, 100.00 × 1.23 = 123.00 gives net 100.00,
                             // VAT 23.00 and rate 0.23.
-                            var taxes1 = new decimal[] { 0.23m, 0.08m, 0.05m };
+                            var taxRates = new decimal[] { 0.23m, 0.08m, 0.05m };
 
                             if (best == null || round <= 0)
                             {
@@ -130,7 +130,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             {
                                 if (other != best)
                                 {
-                                    foreach (var t in taxes1)
+                                    foreach (var t in taxRates)
                                     {
                                         if (Math.Abs(Math.Round(OcrParser.ParseDecimal(best.Word) * (1 + t), 2) - OcrParser.ParseDecimal(other.Word)) <= 0.01m)
                                         {
@@ -287,9 +287,9 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             }
 
             {
-                var finding = findings.FirstOrDefault()?.Word;
+                var word = findings.FirstOrDefault()?.Word;
 
-                if (finding != null)
+                if (word != null)
                 {
                     switch (key)
                     {
@@ -297,12 +297,12 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                             {
                                 // "PLN" is not stored. The method still returns true, so later
                                 // finding lists are not tried.
-                                if (finding == "PLN")
+                                if (word == "PLN")
                                 {
-                                    finding = null;
+                                    word = null;
                                 }
 
-                                this.Resolve(key, finding);
+                                this.Resolve(key, word);
                                 return true;
                             }
 
@@ -314,19 +314,19 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                                 {
                                     // Splits off a country prefix. For example, "DE 123456789"
                                     // gives NIP_KOD "DE" and NIP "123456789".
-                                    if (finding.StartsWith(country))
+                                    if (word.StartsWith(country))
                                     {
-                                        finding = finding.Substring(country.Length).Trim();
+                                        word = word.Substring(country.Length).Trim();
                                         this.Resolve("NIP_KOD", country);
                                     }
                                 }
 
-                                return this.Resolve(key, finding);
+                                return this.Resolve(key, word);
                             }
 
                         default:
                             {
-                                return this.Resolve(key, finding);
+                                return this.Resolve(key, word);
                             }
                     }
                 }
