@@ -97,16 +97,16 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
                 // Important
                 ApiKey = null;
 
-                var r = Post<LoginRequest, LoginResponse>("/auth/log-in",
+                var loginResponse = Post<LoginRequest, LoginResponse>("/auth/log-in",
                     new LoginRequest()
                     {
                         Login = userLogin,
                         Password = password
                     });
 
-                if (r != null && !String.IsNullOrEmpty(r.ApiKey))
+                if (loginResponse != null && !String.IsNullOrEmpty(loginResponse.ApiKey))
                 {
-                    ApiKey = r.ApiKey;
+                    ApiKey = loginResponse.ApiKey;
 
                     return true;
                 }
@@ -146,12 +146,10 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
         public LedgerEntry[] Recognize(String fileName, String nip, String uid)
         {
             {
-                UploadDocumentsResponse r = null;
-
-                r = PostFile<UploadDocumentsResponse>("/invoices", fileName);
+                var uploadResponse = PostFile<UploadDocumentsResponse>("/invoices", fileName);
 
                 // Only the first returned id is polled; an empty Ids list makes First throw.
-                String invoiceId = r.Ids.First();
+                String invoiceId = uploadResponse.Ids.First();
 
                 int attempt = 30;
 
@@ -194,13 +192,13 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
         {
             Invoice[] invoices = null;
 
-            var r = Post<IntegrationResponse>("/integrations");
+            var integration = Post<IntegrationResponse>("/integrations");
 
             using (BrowserProcess process = new BrowserProcess())
             {
-                var process_result = process.OpenBrowser(Web + "/?integration=" + r.Id + ":mkrp");
+                var browserOpened = process.OpenBrowser(Web + "/?integration=" + integration.Id + ":mkrp");
 
-                if (!process_result)
+                if (!browserOpened)
                 {
                     MessageBox.Show("Nie można otworzyć przeglądarki", "Niepowodzenie", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return null;
@@ -218,13 +216,13 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
                         {
                             try
                             {
-                                // r is replaced on every poll; the next request reuses the Id from
-                                // the latest response.
-                                r = Get<IntegrationResponse>("/integrations/" + r.Id);
+                                // The integration is replaced on every poll; the next request reuses
+                                // the Id from the latest response.
+                                integration = Get<IntegrationResponse>("/integrations/" + integration.Id);
 
-                                if (r.Status == "COMPLETED")
+                                if (integration.Status == "COMPLETED")
                                 {
-                                    if (String.IsNullOrEmpty(r.Data))
+                                    if (String.IsNullOrEmpty(integration.Data))
                                     {
                                         // Completed without data ends polling, leaving invoices
                                         // null.
@@ -233,7 +231,7 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
 
                                     // Data holds a JSON array as a string, so it is parsed a
                                     // second time here.
-                                    invoices = r.Data.ReadObject<InvoiceData[]>().Select(o => new Invoice() { Data = o }).ToArray();
+                                    invoices = integration.Data.ReadObject<InvoiceData[]>().Select(o => new Invoice() { Data = o }).ToArray();
 
                                     break;
                                 }
@@ -330,9 +328,9 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
             }
             catch (AggregateException ex)
             {
-                var x = ex.Flatten().InnerExceptions.FirstOrDefault();
-                if (x != null)
-                    throw x;
+                var innerException = ex.Flatten().InnerExceptions.FirstOrDefault();
+                if (innerException != null)
+                    throw innerException;
                 throw;
             }
         }
@@ -390,11 +388,11 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye
                 }
                 catch (WebException ex)
                 {
-                    var response1 = ex.Response as HttpWebResponse;
+                    var errorResponse = ex.Response as HttpWebResponse;
 
                     // HTTP 402 is mapped to a subscription error; every other failure is rethrown
                     // unchanged.
-                    if (response1?.StatusCode == HttpStatusCode.PaymentRequired)
+                    if (errorResponse?.StatusCode == HttpStatusCode.PaymentRequired)
                     {
                         throw new PaymentRequiredException("Brak aktywnej subskrypcji.");
                     }
