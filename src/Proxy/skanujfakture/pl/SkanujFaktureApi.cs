@@ -59,11 +59,11 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
 		}
 
 		public LedgerEntry[] Recognize(string fileName, string nip, string uid) {
-			var c = Get<CompanyEntity[]>("/users/currentUser/companies");
+			var companies = Get<CompanyEntity[]>("/users/currentUser/companies");
 			// Matching is by exact string equality on the tax number, so a value formatted
 			// differently from the service's (spaces, dashes, prefix) finds no company and throws
 			// below.
-			var company = c.FirstOrDefault((p) => p.Company.Contractor.Nip == nip)?.Company;
+			var company = companies.FirstOrDefault((p) => p.Company.Contractor.Nip == nip)?.Company;
 
 			if (company == null)
 			{
@@ -73,18 +73,18 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
             var response = PostFile<UploadDocumentsResponse>($"/companies/{company.Id}/documents?singleDocument=true&sale=false", fileName);
             // Polls at most 30 times with a one-second sleep, so the call blocks the caller for
             // roughly 30 seconds before giving up and returning null.
-            var r = 30;
-            while (r-- > 0) {
+            var attempt = 30;
+            while (attempt-- > 0) {
                 // Only the first uploaded document id is checked; the upload is sent as a single
                 // document, so one id is expected.
                 var documents = Get<Document[]>($"/companies/{company.Id}/documents?checkDocumentIds={response.DocumentIdList.First()}");
                 if (documents != null) {
-                    var d = documents.LastOrDefault();
-                    if (d != null) {
+                    var document = documents.LastOrDefault();
+                    if (document != null) {
                         // Either status means the scan has produced data worth reading; any other
                         // status, or a missing one, keeps polling.
-                        if (d.DocumentStatus?.Name == "do weryfikacji" || d.DocumentStatus?.Name == "zeskanowany") {
-                            return new LedgerEntry[] { d.CreateDocument() };
+                        if (document.DocumentStatus?.Name == "do weryfikacji" || document.DocumentStatus?.Name == "zeskanowany") {
+                            return new LedgerEntry[] { document.CreateDocument() };
                         }
                     }
                 }
@@ -102,7 +102,7 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
             // discarded and success always returns true.
             new Action(() =>
             {
-                var c = Get<CompanyEntity[]>("/users/currentUser/companies");
+                var companies = Get<CompanyEntity[]>("/users/currentUser/companies");
             }).Invoke();
             return true;
 		}
@@ -119,8 +119,7 @@ namespace WeldeRia.MK.Ocr.Proxy.skanujfakture.pl
 			try
 			{
 				this.Log(" -> POST " + method + " {" + fileName + "}");
-				var t = this.PostFileAsync<T>(method, fileName);
-				var result = t.Result;
+				var result = this.PostFileAsync<T>(method, fileName).Result;
 				this.Log(" <- " + result.WriteObject<T>());
 				return result;
 			}
