@@ -84,11 +84,11 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye.Model
         {
             get
             {
-                var czwolnione = Data?
+                var zwolnione = Data?
                 .AmountsPerRate?
                 .FirstOrDefault(o => o?.Rate?.Value == "zw");
 
-                return Convert.ToDecimal(czwolnione?.Net?.Value ?? "0.00", CultureInfo.InvariantCulture);
+                return Convert.ToDecimal(zwolnione?.Net?.Value ?? "0.00", CultureInfo.InvariantCulture);
             }
         }
 
@@ -136,60 +136,60 @@ namespace WeldeRia.MK.Ocr.Proxy.Scanye.Model
         /// </summary>
         internal LedgerEntry CreateDocument()
         {
-            LedgerEntry w = new LedgerEntry();
+            LedgerEntry entry = new LedgerEntry();
 
-            w["NUMER_DOK"] = Data?.InvoiceNo?.Value;
-            w["DATA"] = Data?.Dates?.Issue?.Value;
-            w["DATA_OTRZ"] = Data?.Accounting?.ReceptionDate?.Value;
-            w["DATA_ZDAR"] = Data?.Dates?.Purchase?.Value;
+            entry["NUMER_DOK"] = Data?.InvoiceNo?.Value;
+            entry["DATA"] = Data?.Dates?.Issue?.Value;
+            entry["DATA_OTRZ"] = Data?.Accounting?.ReceptionDate?.Value;
+            entry["DATA_ZDAR"] = Data?.Dates?.Purchase?.Value;
 
-            w["NIP"] = Customer?.TaxNo?.Value;
-            w["WALUTA"] = Data?.Currency?.Value;
-            w["KURS"] = "1";
+            entry["NIP"] = Customer?.TaxNo?.Value;
+            entry["WALUTA"] = Data?.Currency?.Value;
+            entry["KURS"] = "1";
 
-            w["NETTO22"] = Net(23M);
-            w["VAT22"] = Vat(23M);
-            w["NETTO7"] = Net(8M);
-            w["VAT7"] = Vat(8M);
-            w["NETTO0"] = Net(0M);
-            w["NETTOZWOL"] = NetExempt;
-            w["NETTO_NP"] = NetIsNotSubjectToVat;
-            w["OPIS"] = Data?.Accounting?.Description?.Value;
+            entry["NETTO22"] = Net(23M);
+            entry["VAT22"] = Vat(23M);
+            entry["NETTO7"] = Net(8M);
+            entry["VAT7"] = Vat(8M);
+            entry["NETTO0"] = Net(0M);
+            entry["NETTOZWOL"] = NetExempt;
+            entry["NETTO_NP"] = NetIsNotSubjectToVat;
+            entry["OPIS"] = Data?.Accounting?.Description?.Value;
 
             // A sale if we are the payee; otherwise the accounting sales flag decides.
-            w["SPRZEDAZ"] = Data?.Payee?.TaxNo?.Value?.Replace("-", "") == SelfTaxNo?.Replace("-", "") ? "1" : Data?.Accounting?.Sales?.Value == "true" ? "1" : "0";
+            entry["SPRZEDAZ"] = Data?.Payee?.TaxNo?.Value?.Replace("-", "") == SelfTaxNo?.Replace("-", "") ? "1" : Data?.Accounting?.Sales?.Value == "true" ? "1" : "0";
             // The purchase invoice type takes precedence over the sales type; empty when both are
             // absent.
-            w["OZN_VAT"] = Data?.Accounting?.Jpk?.PurchaseInvoiceType?.Value ?? Data?.Accounting?.Jpk?.SalesInvoiceType?.Value ?? "";
-            w["GTU_01"] = HasVatTag("GTU_01");
-            w["GTU_02"] = HasVatTag("GTU_02");
-            w["GTU_03"] = HasVatTag("GTU_03");
-            w["GTU_04"] = HasVatTag("GTU_04");
-            w["GTU_05"] = HasVatTag("GTU_05");
-            w["GTU_06"] = HasVatTag("GTU_06");
-            w["GTU_07"] = HasVatTag("GTU_07");
-            w["GTU_08"] = HasVatTag("GTU_08");
-            w["GTU_09"] = HasVatTag("GTU_09");
-            w["GTU_10"] = HasVatTag("GTU_10");
-            w["GTU_11"] = HasVatTag("GTU_11");
-            w["GTU_12"] = HasVatTag("GTU_12");
-            w["GTU_13"] = HasVatTag("GTU_13");
-            w["SW"] = HasVatTag("SW");
-            w["EE"] = HasVatTag("EE");
-            w["TP"] = HasVatTag("TP");
-            w["TT_WNT"] = HasVatTag("TT_WNT");
-            w["TT_D"] = HasVatTag("TT_D");
-            w["MR_T"] = HasVatTag("MR_T");
-            w["MR_UZ"] = HasVatTag("MR_UZ");
-            w["I_42"] = HasVatTag("I_42");
-            w["I_63"] = HasVatTag("I_63");
-            w["B_SPV"] = HasVatTag("B_SPV");
+            entry["OZN_VAT"] = Data?.Accounting?.Jpk?.PurchaseInvoiceType?.Value ?? Data?.Accounting?.Jpk?.SalesInvoiceType?.Value ?? "";
+            entry["GTU_01"] = HasVatTag("GTU_01");
+            entry["GTU_02"] = HasVatTag("GTU_02");
+            entry["GTU_03"] = HasVatTag("GTU_03");
+            entry["GTU_04"] = HasVatTag("GTU_04");
+            entry["GTU_05"] = HasVatTag("GTU_05");
+            entry["GTU_06"] = HasVatTag("GTU_06");
+            entry["GTU_07"] = HasVatTag("GTU_07");
+            entry["GTU_08"] = HasVatTag("GTU_08");
+            entry["GTU_09"] = HasVatTag("GTU_09");
+            entry["GTU_10"] = HasVatTag("GTU_10");
+            entry["GTU_11"] = HasVatTag("GTU_11");
+            entry["GTU_12"] = HasVatTag("GTU_12");
+            entry["GTU_13"] = HasVatTag("GTU_13");
+            entry["SW"] = HasVatTag("SW");
+            entry["EE"] = HasVatTag("EE");
+            entry["TP"] = HasVatTag("TP");
+            entry["TT_WNT"] = HasVatTag("TT_WNT");
+            entry["TT_D"] = HasVatTag("TT_D");
+            entry["MR_T"] = HasVatTag("MR_T");
+            entry["MR_UZ"] = HasVatTag("MR_UZ");
+            entry["I_42"] = HasVatTag("I_42");
+            entry["I_63"] = HasVatTag("I_63");
+            entry["B_SPV"] = HasVatTag("B_SPV");
             // The column name differs from the code looked up, e.g. B_SPV_DOST is looked up as
             // B_SPV_DOSTAWA.
-            w["B_SPV_DOST"] = HasVatTag("B_SPV_DOSTAWA");
-            w["B_MPV_PROW"] = HasVatTag("B_MPV_PROWIZJA");
+            entry["B_SPV_DOST"] = HasVatTag("B_SPV_DOSTAWA");
+            entry["B_MPV_PROW"] = HasVatTag("B_MPV_PROWIZJA");
 
-            return w;
+            return entry;
         }
     }
 }
