@@ -301,8 +301,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                 using (var reader = new BinaryReader(ms))
                 {
                     ms.Seek(0, SeekOrigin.Begin);
-                    var result = reader.ReadBytes((int)ms.Length);
-                    return result;
+                    return reader.ReadBytes((int)ms.Length);
                 }
             }
         }
@@ -466,8 +465,7 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
                         .Select(o => new Finding(o, ocrResult.FindRectangle(new[] { o }).List.FirstOrDefault(), FindMethod.ByKey, pattern.ScoreModifier)));
             }
 
-            var distinct = result.Distinct();
-            return distinct;
+            return result.Distinct();
         }
 
         /// <summary>

@@ -11,20 +11,20 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
         /// </summary>
         public static string NewUid()
         {
-            char[] x = new char[10];
+            char[] characters = new char[10];
             for (int j = 0; j < 10; j++)
             {
                 // The upper bound is exclusive, so indexes 0..61 cover ten digits and 52 letters;
                 // for example, 12 gives 'C' and 37 gives 'b'.
                 int rndx = random.Next(0, 62);
                 if ((rndx >= 0) && (rndx <= 9))
-                    x[j] = (char)(48 + rndx);
+                    characters[j] = (char)(48 + rndx);
                 else if ((rndx >= 10) && (rndx <= 35))
-                    x[j] = (char)(65 + rndx - 10);
+                    characters[j] = (char)(65 + rndx - 10);
                 else if ((rndx >= 36) && (rndx <= 61))
-                    x[j] = (char)(97 + rndx - 36);
+                    characters[j] = (char)(97 + rndx - 36);
             }
-            return new string(x);
+            return new string(characters);
         }
 
     }
