@@ -525,9 +525,9 @@ namespace WeldeRia.MK.Ocr.Proxy.MK
             if (matches.Count > 0)
             {
                 var match = matches[0];
-                foreach (Group capture in match.Groups.OfType<Group>().Skip(1))
+                foreach (Group group in match.Groups.OfType<Group>().Skip(1))
                 {
-                    yield return capture.Value;
+                    yield return group.Value;
                 }
             }
         }

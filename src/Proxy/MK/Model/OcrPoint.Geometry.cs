@@ -34,9 +34,9 @@ namespace WeldeRia.MK.Ocr.Proxy.MK.Model
         {
             int totalX = 0;
             int totalY = 0;
-            foreach (var p in words)
+            foreach (var word in words)
             {
-                OcrPoint loc = p.Location.Center;
+                OcrPoint loc = word.Location.Center;
                 totalX += loc.X;
                 totalY += loc.Y;
             }
